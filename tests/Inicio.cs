@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using RotaDoBau.Exemplo;
+using UnityEngine;
 using Xunit;
 
 // The plug-in and its patches are static: the tests run one after another.
@@ -24,6 +25,8 @@ namespace RotaDoBau.Testes
                 File.WriteAllText(Arquivo(), config);
             }
 
+            // Lets the lids that an earlier test left open close before this one looks.
+            Time.Avancar(1f);
             return new Mundo();
         }
 
@@ -51,6 +54,21 @@ namespace RotaDoBau.Testes
             }
 
             return saida.ToString();
+        }
+
+        // The last line of the output that starts with the prefix, e.g. "Mochila" or "Bau 2".
+        public static string Linha(string saida, string prefixo)
+        {
+            string achada = null;
+            foreach (string linha in saida.Split('\n'))
+            {
+                if (linha.StartsWith(prefixo))
+                {
+                    achada = linha.TrimEnd();
+                }
+            }
+
+            return achada;
         }
     }
 }
