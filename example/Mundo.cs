@@ -118,7 +118,7 @@ namespace RotaDoBau.Exemplo
                         break;
                 }
             }
-            catch (Exception e) when (e is ArgumentException || e is FormatException)
+            catch (Exception e) when (e is ArgumentException || e is FormatException || e is IndexOutOfRangeException)
             {
                 Console.WriteLine("Nao entendi: " + linha);
             }
@@ -191,6 +191,7 @@ namespace RotaDoBau.Exemplo
             go.transform.position = new Vector3(Numero(p[1]), 0f, 0f);
             Container bau = go.AddComponent<Container>();
             go.AddComponent<Piece>();
+            Baus.Add(bau);
             bau.m_open = Filho(go, "Open");
             bau.m_open.SetActive(false);
             bau.m_closed = Filho(go, "Closed");
@@ -212,7 +213,6 @@ namespace RotaDoBau.Exemplo
                 Guardar(bau.GetInventory(), NovoItem(partes[0], partes[1], null, null), "Bau cheio");
             }
 
-            Baus.Add(bau);
             Console.WriteLine("Bau " + Baus.Count + ": " + go.name + " a " + p[1] + " m");
         }
 
