@@ -18,13 +18,9 @@ namespace BepInEx
         public BepInPlugin(string GUID, string Name, string Version)
         {
             this.GUID = GUID;
-            this.Name = Name;
-            this.Version = Version;
         }
 
         public string GUID { get; }
-        public string Name { get; }
-        public string Version { get; }
     }
 
     public abstract class BaseUnityPlugin : MonoBehaviour
@@ -45,21 +41,20 @@ namespace BepInEx.Configuration
     {
         private readonly FileIniDataParser leitor = new FileIniDataParser();
         private readonly IniData dados;
+        private readonly string caminho;
         private readonly List<ConfigEntryBase> entradas = new List<ConfigEntryBase>();
 
         public ConfigFile(string configPath, bool saveOnInit)
         {
-            ConfigFilePath = Path.GetFullPath(configPath);
+            caminho = Path.GetFullPath(configPath);
             leitor.Parser.Configuration.CommentString = "#";
-            dados = File.Exists(ConfigFilePath) ? leitor.ReadFile(ConfigFilePath) : new IniData();
+            dados = File.Exists(caminho) ? leitor.ReadFile(caminho) : new IniData();
             dados.Configuration.CommentString = "#";
             if (saveOnInit)
             {
                 Save();
             }
         }
-
-        public string ConfigFilePath { get; }
 
         /// <summary>
         /// The value saved in the file when it has one that reads as T, else the default. The file
@@ -98,8 +93,8 @@ namespace BepInEx.Configuration
                 secao.GetKeyData(entrada.Chave).Comments = new List<string> { " " + entrada.Descricao };
             }
 
-            Directory.CreateDirectory(Path.GetDirectoryName(ConfigFilePath));
-            leitor.WriteFile(ConfigFilePath, dados);
+            Directory.CreateDirectory(Path.GetDirectoryName(caminho));
+            leitor.WriteFile(caminho, dados);
         }
     }
 

@@ -215,7 +215,6 @@ namespace UnityEngine
         public Transform parent
         {
             get { return pai; }
-            set { SetParent(value, true); }
         }
 
         public void SetParent(Transform p, bool worldPositionStays)

@@ -106,21 +106,15 @@ namespace UnityEngine
         RGBA32
     }
 
-    // Holds its pixels; nothing is uploaded or drawn.
+    // Plain: nothing is uploaded or drawn.
     public class Texture2D : Object
     {
-        private readonly Color[] pixels;
-        private readonly int largura;
-
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
         {
-            largura = width;
-            pixels = new Color[width * height];
         }
 
         public void SetPixel(int x, int y, Color color)
         {
-            pixels[y * largura + x] = color;
         }
 
         public void Apply()
@@ -130,13 +124,9 @@ namespace UnityEngine
 
     public class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
-
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
         {
-            Sprite sprite = new Sprite();
-            sprite.texture = texture;
-            return sprite;
+            return new Sprite();
         }
     }
 
