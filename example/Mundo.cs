@@ -15,8 +15,8 @@ namespace RotaDoBau.Exemplo
         // One inventory screen a process, as in the game; the plug-in's buttons live on it.
         private static InventoryGui gui;
 
-        public readonly Player Jogador;
-        public readonly List<Container> Baus = new List<Container>();
+        private readonly Player jogador;
+        private readonly List<Container> baus = new List<Container>();
         private readonly Dictionary<string, ItemDrop.ItemData> modelos = new Dictionary<string, ItemDrop.ItemData>();
 
         /// <summary>
@@ -33,8 +33,8 @@ namespace RotaDoBau.Exemplo
 
             gui.Hide();
             Piece.Todas.Clear();
-            Jogador = new GameObject("Player").AddComponent<Player>();
-            Player.m_localPlayer = Jogador;
+            jogador = new GameObject("Player").AddComponent<Player>();
+            Player.m_localPlayer = jogador;
             gui.Update();
         }
 
@@ -89,13 +89,13 @@ namespace RotaDoBau.Exemplo
                 switch (p[0].ToLowerInvariant())
                 {
                     case "item":
-                        Guardar(Jogador.GetInventory(), NovoItem(resto[0], resto[1], resto.Count > 2 ? resto[2] : null, resto.Count > 3 ? resto[3] : null), "Mochila cheia");
+                        Colocar(jogador.GetInventory(), NovoItem(resto[0], resto[1], resto.Count > 2 ? resto[2] : null, resto.Count > 3 ? resto[3] : null), "Mochila cheia");
                         break;
                     case "bau":
                         NovoBau(resto);
                         break;
                     case "abrir":
-                        gui.Show(Baus[int.Parse(resto[0]) - 1]);
+                        gui.Show(baus[int.Parse(resto[0]) - 1]);
                         break;
                     case "fechar":
                         gui.Hide();
@@ -176,7 +176,7 @@ namespace RotaDoBau.Exemplo
             return item;
         }
 
-        private static void Guardar(Inventory inv, ItemDrop.ItemData item, string cheio)
+        private static void Colocar(Inventory inv, ItemDrop.ItemData item, string cheio)
         {
             if (!inv.AddItem(item))
             {
@@ -191,7 +191,7 @@ namespace RotaDoBau.Exemplo
             go.transform.position = new Vector3(Numero(p[1]), 0f, 0f);
             Container bau = go.AddComponent<Container>();
             go.AddComponent<Piece>();
-            Baus.Add(bau);
+            baus.Add(bau);
             bau.m_open = Filho(go, "Open");
             bau.m_open.SetActive(false);
             bau.m_closed = Filho(go, "Closed");
@@ -210,10 +210,10 @@ namespace RotaDoBau.Exemplo
             for (; i < p.Count; i++)
             {
                 string[] partes = p[i].Split(':');
-                Guardar(bau.GetInventory(), NovoItem(partes[0], partes[1], null, null), "Bau cheio");
+                Colocar(bau.GetInventory(), NovoItem(partes[0], partes[1], null, null), "Bau cheio");
             }
 
-            Console.WriteLine("Bau " + Baus.Count + ": " + go.name + " a " + p[1] + " m");
+            Console.WriteLine("Bau " + baus.Count + ": " + go.name + " a " + p[1] + " m");
         }
 
         private static EffectList.EffectData Efeito(string nome)
@@ -226,7 +226,7 @@ namespace RotaDoBau.Exemplo
         // The game's left click (Shift gives Move) or right click on a backpack item.
         private void Clicar(bool direito, string nome)
         {
-            ItemDrop.ItemData item = Jogador.GetInventory().GetAllItems().Find(i => i.m_dropPrefab.name.Equals(nome, StringComparison.OrdinalIgnoreCase));
+            ItemDrop.ItemData item = jogador.GetInventory().GetAllItems().Find(i => i.m_dropPrefab.name.Equals(nome, StringComparison.OrdinalIgnoreCase));
             if (item == null)
             {
                 Console.WriteLine("Item nao esta na mochila: " + nome);
@@ -266,10 +266,10 @@ namespace RotaDoBau.Exemplo
 
         private void Ver()
         {
-            Console.WriteLine("Mochila: " + Itens(Jogador.GetInventory(), gui.m_playerGrid));
-            for (int i = 0; i < Baus.Count; i++)
+            Console.WriteLine("Mochila: " + Itens(jogador.GetInventory(), gui.m_playerGrid));
+            for (int i = 0; i < baus.Count; i++)
             {
-                Container bau = Baus[i];
+                Container bau = baus[i];
                 Console.WriteLine("Bau " + (i + 1) + " (" + bau.name + ", tampa " + (bau.m_open.activeSelf ? "aberta" : "fechada")
                     + (bau.IsInUse() ? ", em uso" : "") + "): " + Itens(bau.GetInventory(), null));
             }
@@ -287,7 +287,7 @@ namespace RotaDoBau.Exemplo
             foreach (ItemDrop.ItemData item in inv.GetAllItems())
             {
                 string texto = item.m_dropPrefab.name + " x" + item.m_stack;
-                if (item.m_customData.ContainsKey("renrivo.fixo"))
+                if (CliquePatch.Fixo(item))
                 {
                     texto += " fixo";
                 }
@@ -305,7 +305,7 @@ namespace RotaDoBau.Exemplo
             return lista.Count > 0 ? string.Join(", ", lista) : "vazio";
         }
 
-        public static bool TemBorda(InventoryElement elemento)
+        private static bool TemBorda(InventoryElement elemento)
         {
             Transform borda = elemento.m_button.transform.Find("RotaFixo");
             return borda != null && borda.gameObject.activeSelf;
