@@ -1410,7 +1410,8 @@ namespace RotaDoBau
         /// <summary>
         /// Adds the chest's keys to a group. When several saved groups share a key, the biggest one
         /// (the first on a tie) absorbs the others, which are emptied and dropped, so each key ends
-        /// in one group. With no match, a new group "grupo" + (count + 1) is made. Saved at once.
+        /// in one group. With no match, a new group "grupo" + (count + 1) is made, or the next free
+        /// number when that name is taken. Saved at once.
         /// </summary>
         private static string JuntarGrupo(List<string> chaves)
         {
@@ -1429,7 +1430,13 @@ namespace RotaDoBau
             if (batem.Count == 0)
             {
                 alvo = new GrupoInfo();
-                alvo.Nome = "grupo" + (grupos.Count + 1);
+                int numero = grupos.Count + 1;
+                while (GrupoComNome(grupos, "grupo" + numero))
+                {
+                    numero++;
+                }
+
+                alvo.Nome = "grupo" + numero;
                 alvo.Itens = new List<string>();
                 grupos.Add(alvo);
             }
@@ -1528,6 +1535,19 @@ namespace RotaDoBau
             }
 
             return "";
+        }
+
+        private static bool GrupoComNome(List<GrupoInfo> grupos, string nome)
+        {
+            for (int i = 0; i < grupos.Count; i++)
+            {
+                if (grupos[i].Nome == nome)
+                {
+                    return true;
+                }
+            }
+
+            return false;
         }
 
         private static string Afixo(string lista, string chave, bool prefixo)

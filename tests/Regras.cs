@@ -45,6 +45,11 @@ namespace RotaDoBau.Testes
             string texto = File.ReadAllText(Inicio.Arquivo());
             Assert.Contains(";barras=copper,tin,bronze,iron,silver,blackmetal,flametal,stone,flint,obsidian;", texto);
             Assert.DoesNotContain("pedra=", texto);
+
+            // After a merge, a new group takes no name that is still in use.
+            mundo = Inicio.Comecar("[Grupos]\nLista = grupo1=coal;grupo2=resin;grupo3=wood\n");
+            saida = mundo.Rodar("bau piece_chest 5 Coal:1 Resin:1", "bau piece_chest 3 Flint:1", "abrir 1", "botao Grupo", "abrir 2", "botao Grupo");
+            Assert.EndsWith("Grupo grupo1\nGrupo grupo4\n", saida);
         }
 
         [Fact]
