@@ -778,9 +778,9 @@ namespace RotaDoBau
             foreach (KeyValuePair<string, int> parSessao in sessaoItens)
             {
                 string chave = parSessao.Key;
-                int quinhaSessao = parSessao.Value;
+                int quantidadeSessao = parSessao.Value;
                 int atual = atuais.ContainsKey(chave) ? atuais[chave] : 0;
-                int faltando = quinhaSessao - atual;
+                int faltando = quantidadeSessao - atual;
                 if (faltando <= 0)
                 {
                     continue;
