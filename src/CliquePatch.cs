@@ -1045,26 +1045,26 @@ namespace RotaDoBau
                     continue;
                 }
 
-                bool servio;
+                bool serve;
                 if (modo == 0)
                 {
                     // Mode 0 matches on the item's shared name, not on the prefab key.
-                    servio = inv.ContainsItemByName(nome);
+                    serve = inv.ContainsItemByName(nome);
                 }
                 else if (modo == 1)
                 {
-                    servio = CombinaGrupo(inv, chave);
+                    serve = CombinaGrupo(inv, chave);
                 }
                 else if (modo == 2)
                 {
-                    servio = TemMesmoTipo(inv, item.m_shared.m_itemType);
+                    serve = TemMesmoTipo(inv, item.m_shared.m_itemType);
                 }
                 else
                 {
-                    servio = true;
+                    serve = true;
                 }
 
-                if (!servio)
+                if (!serve)
                 {
                     continue;
                 }
