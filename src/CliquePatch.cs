@@ -680,15 +680,15 @@ namespace RotaDoBau
             }
 
             MarcarSessao();
-            int trazidosPelaDiferenca = PuxarDiferenca(player);
-            if (trazidosPelaDiferenca == 0)
+            int trazidos = PuxarDiferenca(player);
+            if (trazidos == 0)
             {
                 for (int i = ultimoEnvio.Count - 1; i >= 0; i--)
                 {
                     if (Puxar(player, ultimoEnvio[i]))
                     {
                         // Counts item kinds or records brought back, not single items.
-                        trazidosPelaDiferenca++;
+                        trazidos++;
                     }
                 }
             }
@@ -697,7 +697,7 @@ namespace RotaDoBau
             // again does not pull the same items twice.
             ultimoEnvio = new List<Envio>();
             sessaoItens = Contar(player.GetInventory());
-            AvisarSempre(trazidosPelaDiferenca > 0 ? "Itens voltaram" : "Nada para voltar");
+            AvisarSempre(trazidos > 0 ? "Itens voltaram" : "Nada para voltar");
         }
 
         /// <summary>
