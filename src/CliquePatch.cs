@@ -35,7 +35,7 @@ namespace RotaDoBau
         /// Moves of the current session in order. Voltar replays them newest first when the
         /// snapshot difference brings nothing back.
         /// </summary>
-        private static List<Envio> ultimoEnvio = new List<Envio>();
+        private static List<Envio> envios = new List<Envio>();
         /// <summary>
         /// Backpack totals per ChaveStack at session start. A null value forces a new snapshot.
         /// </summary>
@@ -683,9 +683,9 @@ namespace RotaDoBau
             int trazidos = PuxarDiferenca(player);
             if (trazidos == 0)
             {
-                for (int i = ultimoEnvio.Count - 1; i >= 0; i--)
+                for (int i = envios.Count - 1; i >= 0; i--)
                 {
-                    if (Puxar(player, ultimoEnvio[i]))
+                    if (Puxar(player, envios[i]))
                     {
                         // Counts item kinds or records brought back, not single items.
                         trazidos++;
@@ -695,7 +695,7 @@ namespace RotaDoBau
 
             // Both the record list and the snapshot restart from the current backpack, so pressing
             // again does not pull the same items twice.
-            ultimoEnvio = new List<Envio>();
+            envios = new List<Envio>();
             sessaoItens = Contar(player.GetInventory());
             AvisarSempre(trazidos > 0 ? "Itens voltaram" : "Nada para voltar");
         }
@@ -721,7 +721,7 @@ namespace RotaDoBau
 
             sessaoBau = idAberto;
             sessaoItens = Contar(player.GetInventory());
-            ultimoEnvio = new List<Envio>();
+            envios = new List<Envio>();
         }
 
         /// <summary>
@@ -1131,7 +1131,7 @@ namespace RotaDoBau
             novoEnvio.Qualidade = qualidadeItem;
             novoEnvio.Nivel = nivelItem;
             novoEnvio.Variante = variante;
-            ultimoEnvio.Add(novoEnvio);
+            envios.Add(novoEnvio);
 
             TocarBau(destino);
             return true;
