@@ -24,7 +24,7 @@ namespace RotaDoBau
         private static readonly FieldInfo CampoAberto = AccessTools.Field(typeof(InventoryGui), "m_currentContainer");
         private static readonly Dictionary<int, float> UltimoSom = new Dictionary<int, float>();
 
-        private static Button botao;
+        private static Button botaoGuardar;
         private static Button botaoGrupo;
         private static Button botaoVoltar;
         private static Button botaoMover;
@@ -68,10 +68,10 @@ namespace RotaDoBau
                 return;
             }
 
-            if (botao == null)
+            if (botaoGuardar == null)
             {
                 // Guarda tudo da mochila nos baus perto.
-                botao = CriarBotao(gui, "RotaDoBauGuardar", "Guardar", 1, new Color(0.35f, 0.62f, 0.38f, 1f), GuardarTudo);
+                botaoGuardar = CriarBotao(gui, "RotaDoBauGuardar", "Guardar", 1, new Color(0.35f, 0.62f, 0.38f, 1f), GuardarTudo);
             }
 
             if (botaoGrupo == null)
