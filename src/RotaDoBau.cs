@@ -1,12 +1,7 @@
-using System;
 using System.Collections.Generic;
 using BepInEx;
 using BepInEx.Configuration;
 using HarmonyLib;
-using TMPro;
-using UnityEngine;
-using UnityEngine.UI;
-using Object = UnityEngine.Object;
 
 namespace RotaDoBau
 {
